@@ -9,7 +9,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shell;
 using System.Windows.Threading;
-using Model;
+using static VideoMaker.Model;
 using VideoMaker.MyControls;
 using VideoMaker.Pages;
 using Brushes = System.Windows.Media.Brushes;

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
-using VideoMaker.Model;
+using static VideoMaker.Model;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;

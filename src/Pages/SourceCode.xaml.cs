@@ -1,4 +1,4 @@
-using Model;
+using static VideoMaker.Model;
 using System.Windows.Controls;
 
 namespace VideoMaker.Pages

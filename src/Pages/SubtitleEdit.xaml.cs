@@ -1,4 +1,4 @@
-using Model;
+using static VideoMaker.Model;
 using System.Collections.Generic;
 using System.Threading;
 using System.Windows.Controls;
