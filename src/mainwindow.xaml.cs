@@ -462,7 +462,7 @@ namespace VideoMaker
                 for (int i = 0; i < videolist.Count; i++)
                 {
 
-                    List<string> music = files.Where(item => item.Length >= videolist[i].sutitle_word_count_recommend_min && item.Length <= videolist[i].sutitle_word_count_recommend_min).ToList();
+                    List<string> music = files.Where(item => item.Length >= videolist[i].sutitle_word_count_recommend_min && item.Length <= videolist[i].sutitle_word_count_recommend_max).ToList();
                     if (music.Count > 0)
                     {
                         videolist[i].subtitle_source = music[0];
