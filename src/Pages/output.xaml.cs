@@ -397,7 +397,7 @@ namespace VideoMaker.Pages
                         //图片输入
                         ffmpeg_params_inputs += " -i \"" + video.subtitles[subtitle_index].filename_image + "\" ";
                         //叠加字幕图片，按时间段显示
-                        filter_subtitle_filters += "[" + (subtitle_index == 0 ? "0" : "v" + subtitle_index) + "][" + (subtitle_index + 1) + "]overlay=x=0:y=H-h:enable='between(t," + (subtitle_duration / 1000d) + "," + ((subtitle_duration + video.subtitles[subtitle_index].duration / 10000) / 1000)
+                        filter_subtitle_filters += "[" + (subtitle_index == 0 ? "0" : "v" + subtitle_index) + "][" + (subtitle_index + 1) + "]overlay=x=0:y=H-h:enable='between(t," + (subtitle_duration / 1000d) + "," + ((subtitle_duration + video.subtitles[subtitle_index].duration / 10000) / 1000d)
                             + ")'[v" + (subtitle_index + 1) + "];";
 
                         //音频位置
