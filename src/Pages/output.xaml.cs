@@ -45,7 +45,9 @@ namespace VideoMaker.Pages
             try
             {
                 // Kill throws when the process was never started or has already exited, so the
-                // error is only logged and the dialog still closes.
+                // error is only logged and the dialog still closes. The worker stops at its next
+                // check of exporting.
+                exporting = false;
                 proc.Kill();
             }
             catch (Exception ex)
@@ -103,6 +105,7 @@ namespace VideoMaker.Pages
                 //暂停
                 try
                 {
+                    exporting = false;
                     try
                     {
                         proc.Kill();
@@ -110,7 +113,8 @@ namespace VideoMaker.Pages
                     catch { }
                     mainWindow.CloseMessageControl();
                     // The ffmpeg process is killed first, so the worker stops blocking on its
-                    // output. Interrupt only takes effect while the worker sleeps, waits or joins.
+                    // output. Interrupt only takes effect while the worker sleeps, waits or joins;
+                    // otherwise the worker sees exporting is false before its next video or export.
                     thread.Interrupt();
                 }
                 catch (Exception ex)
@@ -144,7 +148,7 @@ namespace VideoMaker.Pages
                     Directory.CreateDirectory(mainWindow.config.path_output);
                 }
 
-                for (int video_i = 0; video_i < mainWindow.videolist.Count; video_i++)
+                for (int video_i = 0; video_i < mainWindow.videolist.Count && exporting; video_i++)
                 {
                     //清空缓存
                     foreach (string fileName in Directory.GetFiles(mainWindow.AppPath_Temp))
@@ -185,7 +189,14 @@ namespace VideoMaker.Pages
                         {
                             label_Process.Text = "未设置文案，跳过...";
                         }));
-                        Thread.Sleep(3000);
+                        try
+                        {
+                            Thread.Sleep(3000);
+                        }
+                        catch (ThreadInterruptedException)
+                        {
+                            //停止导出时被中断
+                        }
                         continue;
                     }
 
@@ -558,6 +569,11 @@ namespace VideoMaker.Pages
                      "  -c:a copy " +
                       "\"" + output_filename + "\"";
 
+                    //已停止导出
+                    if (!exporting)
+                    {
+                        return;
+                    }
                     string ffmpegpath = Ffmpeg.ffmpegpath;
                     // This proc field is reused for every video and closed after each one, so the
                     // close button and the stop button can kill whatever export is running.
