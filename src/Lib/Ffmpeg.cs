@@ -156,10 +156,10 @@ namespace VideoMaker.Lib
                 voicens_cmd += $"[{i}]adelay={project.subtitles[i].duration_from}|{project.subtitles[i].duration_from},volume=1[v{i}];";
             }
             // The trailing ";" would leave an empty filter, so it is cut; with no subtitles there
-            // is no ";" and LastIndexOf gives -1.
-            subtitle_cmd = subtitle_cmd.Remove(subtitle_cmd.LastIndexOf(";"));
+            // is no ";" to cut.
+            subtitle_cmd = subtitle_cmd.TrimEnd(';');
             subtitle_cmd = $"\"{subtitle_cmd}\" ";
-            voicens_cmd = voicens_cmd.Remove(voicens_cmd.LastIndexOf(";"));
+            voicens_cmd = voicens_cmd.TrimEnd(';');
             // normalize=0 keeps each clip at full volume instead of dividing by the number of
             // inputs.
             voicens_cmd += $";{voiceIndex_cmd}amix=inputs={project.subtitles.Count}:normalize=0";

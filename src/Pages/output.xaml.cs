@@ -421,10 +421,10 @@ namespace VideoMaker.Pages
                     }
 
                     //去掉最后一个分号
-                    filter_subtitle_filters = filter_subtitle_filters.Remove(filter_subtitle_filters.LastIndexOf(";"));
+                    filter_subtitle_filters = filter_subtitle_filters.TrimEnd(';');
                     filter_subtitle_filters = "\"" + filter_subtitle_filters + "\" ";
                     //去掉最后一个分号
-                    filter_subtitle_map_v_output = filter_subtitle_map_v_output.Remove(filter_subtitle_map_v_output.LastIndexOf(";"));
+                    filter_subtitle_map_v_output = filter_subtitle_map_v_output.TrimEnd(';');
                     // amix with normalize=0 keeps each voice at full level instead of scaling it
                     // down by the number of inputs.
                     filter_subtitle_map_v_output += ";" + filter_subtitle_overlay + "amix=inputs=" + effective_subtitle + ":normalize=0";
