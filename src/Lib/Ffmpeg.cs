@@ -164,7 +164,7 @@ namespace VideoMaker.Lib
             // inputs.
             voicens_cmd += $";{voiceIndex_cmd}amix=inputs={project.subtitles.Count}:normalize=0";
             voicens_cmd = $"\"{voicens_cmd}\" ";
-            RunCmd($"-y {voice_cmd} -filter_complex {voicens_cmd}  -c:a libmp3lame -q:a 0  {project.path_resources}\\voice.mp3");
+            RunCmd($"-y {voice_cmd} -filter_complex {voicens_cmd}  -c:a libmp3lame -q:a 0  \"{project.path_resources}\\voice.mp3\"");
 
             var novoice_cmd = $"-y -i  \"{project.filename_sourcevideo}\" -vcodec copy -an \"{project.path_resources}\\video.mp4\"";
             var onlyaudio_cmd = $"-y -i  \"{project.filename_sourcevideo}\"  -vcodec libx264  \"{project.path_resources}\\bg.mp3\"";
