@@ -167,7 +167,7 @@ namespace VideoMaker.Lib
             RunCmd($"-y {voice_cmd} -filter_complex {voicens_cmd}  -c:a libmp3lame -q:a 0  \"{project.path_resources}\\voice.mp3\"");
 
             var novoice_cmd = $"-y -i  \"{project.filename_sourcevideo}\" -vcodec copy -an \"{project.path_resources}\\video.mp4\"";
-            var onlyaudio_cmd = $"-y -i  \"{project.filename_sourcevideo}\"  -vcodec libx264  \"{project.path_resources}\\bg.mp3\"";
+            var onlyaudio_cmd = $"-y -i  \"{project.filename_sourcevideo}\"  -vn  \"{project.path_resources}\\bg.mp3\"";
 
             RunCmd(novoice_cmd);
             RunCmd(onlyaudio_cmd);

@@ -456,7 +456,7 @@ namespace VideoMaker.Pages
 
                     //如果视频有音频，则要去除音频
                     string ffmpeg_params_àudio_none = "-y -i  \"" + video.filename + "\" -vcodec copy -an \"" + mainWindow.AppPath_Temp + "\\video.mp4\"";
-                    string ffmpeg_params_bg = "-y -i  \"" + video.filename + "\"  -vcodec libx264  -filter:a \"volume=" + ((double)mainWindow.config.video_volume / 100) + "\"   \"" + mainWindow.AppPath_Temp + "\\bg.mp3\"";
+                    string ffmpeg_params_bg = "-y -i  \"" + video.filename + "\"  -vn  -filter:a \"volume=" + ((double)mainWindow.config.video_volume / 100) + "\"   \"" + mainWindow.AppPath_Temp + "\\bg.mp3\"";
                     //获取到原始视频背景音乐
                     if (video.bg_filename.Length > 0 && video.bg_duration > 0)
                     {
@@ -477,12 +477,12 @@ namespace VideoMaker.Pages
                         if (video.bg_filename.Length > 0 && video.bg_duration > 0)
                         {
                             //背景音乐
-                            ffmpeg_params_bg = "-y  -i  \"" + video.bg_filename + "\"  -ss 0 -to " + ((voice_duration + 50000000) / 10000000d) + "   -vcodec libx264   -filter:a \"volume=" + ((double)mainWindow.config.video_volume / 100) + "\"   \"" + mainWindow.AppPath_Temp + "\\bg.mp3\"";
+                            ffmpeg_params_bg = "-y  -i  \"" + video.bg_filename + "\"  -ss 0 -to " + ((voice_duration + 50000000) / 10000000d) + "   -vn   -filter:a \"volume=" + ((double)mainWindow.config.video_volume / 100) + "\"   \"" + mainWindow.AppPath_Temp + "\\bg.mp3\"";
                         }
                         else
                         {
                             //背景音乐
-                            ffmpeg_params_bg = "-y  -i  \"" + video.filename + "\"  -ss 0 -to " + ((voice_duration + 50000000) / 10000000d) + "   -vcodec libx264   -filter:a \"volume=" + ((double)mainWindow.config.video_volume / 100) + "\"   \"" + mainWindow.AppPath_Temp + "\\bg.mp3\"";
+                            ffmpeg_params_bg = "-y  -i  \"" + video.filename + "\"  -ss 0 -to " + ((voice_duration + 50000000) / 10000000d) + "   -vn   -filter:a \"volume=" + ((double)mainWindow.config.video_volume / 100) + "\"   \"" + mainWindow.AppPath_Temp + "\\bg.mp3\"";
                         }
 
                         duration_total = voice_duration + 50000000;
@@ -491,7 +491,7 @@ namespace VideoMaker.Pages
                     else if (video.bg_filename.Length > 0 && video.bg_duration > 0 && video.bg_duration > duration_total)
                     {
                         //背景音
-                        ffmpeg_params_bg = "-y  -i  \"" + video.bg_filename + "\"  -ss 0 -to " + ((duration_total) / 10000000d) + "   -vcodec libx264   -filter:a \"volume=" + ((double)mainWindow.config.video_volume / 100) + "\"   \"" + mainWindow.AppPath_Temp + "\\bg.mp3\"";
+                        ffmpeg_params_bg = "-y  -i  \"" + video.bg_filename + "\"  -ss 0 -to " + ((duration_total) / 10000000d) + "   -vn   -filter:a \"volume=" + ((double)mainWindow.config.video_volume / 100) + "\"   \"" + mainWindow.AppPath_Temp + "\\bg.mp3\"";
                     }
 
                     this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Send, (Action)(() =>
