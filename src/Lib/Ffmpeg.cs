@@ -150,7 +150,7 @@ namespace VideoMaker.Lib
                 // Overlays are chained: the first reads input 0 and each later one reads the
                 // previous label, so the last output is [v{Count}]; e.g. from 1500 ms for 2000 ms
                 // shows between t=1.5 and t=3.5 seconds.
-                subtitle_cmd += $"[{(i == 0 ? "0" : "v" + i)}][{i + 1}]overlay=x=0:y=H-h:enable='between(t,{project.subtitles[i].duration_from / 1000.0},{ ((project.subtitles[i].duration_from + project.subtitles[i].duration) / 1000.0)})'[v{i + 1}];";
+                subtitle_cmd += string.Create(System.Globalization.CultureInfo.InvariantCulture, $"[{(i == 0 ? "0" : "v" + i)}][{i + 1}]overlay=x=0:y=H-h:enable='between(t,{project.subtitles[i].duration_from / 1000.0},{ ((project.subtitles[i].duration_from + project.subtitles[i].duration) / 1000.0)})'[v{i + 1}];");
                 // adelay is in milliseconds and given once per channel, so a clip starting at 1500
                 // ms is delayed 1500 on both left and right.
                 voicens_cmd += $"[{i}]adelay={project.subtitles[i].duration_from}|{project.subtitles[i].duration_from},volume=1[v{i}];";

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -283,9 +284,9 @@ namespace VideoMaker.Pages
                             //重新生成一次随机ID 文件名 ，不然被win API 缓存，导致音频长度不变
                             video.subtitles[subtitle_index].id = Guid.NewGuid().ToString();
                             video.subtitles[subtitle_index].filename = mainWindow.AppPath_Temp + "\\" + video.subtitles[subtitle_index].id + ".mp3";
-                            // The factor goes through ToString() with the current culture, so it
-                            // is written into the ffmpeg argument in that culture's number format.
-                            Ffmpeg.RunCmd(" -y -i \"" + from_filename + "\" -af  \"atempo=" + duration_current_p.ToString() + "\" \"" + video.subtitles[subtitle_index].filename + "\"");
+                            // The factor is written with a decimal point whatever the current
+                            // culture, as ffmpeg reads a comma as a filter separator.
+                            Ffmpeg.RunCmd(" -y -i \"" + from_filename + "\" -af  \"atempo=" + duration_current_p.ToString(CultureInfo.InvariantCulture) + "\" \"" + video.subtitles[subtitle_index].filename + "\"");
                             video.subtitles[subtitle_index].duration = Ffmpeg.GetLength(video.subtitles[subtitle_index].filename);
                             subtitle_duration_total += video.subtitles[subtitle_index].duration;
                         }
@@ -408,7 +409,7 @@ namespace VideoMaker.Pages
                         //图片输入
                         ffmpeg_params_inputs += " -i \"" + video.subtitles[subtitle_index].filename_image + "\" ";
                         //叠加字幕图片，按时间段显示
-                        filter_subtitle_filters += "[" + (subtitle_index == 0 ? "0" : "v" + subtitle_index) + "][" + (subtitle_index + 1) + "]overlay=x=0:y=H-h:enable='between(t," + (subtitle_duration / 1000d) + "," + ((subtitle_duration + video.subtitles[subtitle_index].duration / 10000) / 1000d)
+                        filter_subtitle_filters += "[" + (subtitle_index == 0 ? "0" : "v" + subtitle_index) + "][" + (subtitle_index + 1) + "]overlay=x=0:y=H-h:enable='between(t," + (subtitle_duration / 1000d).ToString(CultureInfo.InvariantCulture) + "," + ((subtitle_duration + video.subtitles[subtitle_index].duration / 10000) / 1000d).ToString(CultureInfo.InvariantCulture)
                             + ")'[v" + (subtitle_index + 1) + "];";
 
                         //音频位置
@@ -456,7 +457,7 @@ namespace VideoMaker.Pages
 
                     //如果视频有音频，则要去除音频
                     string ffmpeg_params_àudio_none = "-y -i  \"" + video.filename + "\" -vcodec copy -an \"" + mainWindow.AppPath_Temp + "\\video.mp4\"";
-                    string ffmpeg_params_bg = "-y -i  \"" + video.filename + "\"  -vn  -filter:a \"volume=" + ((double)mainWindow.config.video_volume / 100) + "\"   \"" + mainWindow.AppPath_Temp + "\\bg.mp3\"";
+                    string ffmpeg_params_bg = "-y -i  \"" + video.filename + "\"  -vn  -filter:a \"volume=" + ((double)mainWindow.config.video_volume / 100).ToString(CultureInfo.InvariantCulture) + "\"   \"" + mainWindow.AppPath_Temp + "\\bg.mp3\"";
                     //获取到原始视频背景音乐
                     if (video.bg_filename.Length > 0 && video.bg_duration > 0)
                     {
@@ -473,16 +474,16 @@ namespace VideoMaker.Pages
                     if (video.duration - voice_duration > 10000 * 10000)
                     {
                         //视频 
-                        ffmpeg_params_àudio_none = "-y -i  \"" + video.filename + "\"  -ss 0 -to " + ((voice_duration + 50000000) / 10000000d) + "  -vcodec libx264  -strict -2 -keyint_min 30 -g 30 -sc_threshold 0 -an \"" + mainWindow.AppPath_Temp + "\\video.mp4\"";
+                        ffmpeg_params_àudio_none = "-y -i  \"" + video.filename + "\"  -ss 0 -to " + ((voice_duration + 50000000) / 10000000d).ToString(CultureInfo.InvariantCulture) + "  -vcodec libx264  -strict -2 -keyint_min 30 -g 30 -sc_threshold 0 -an \"" + mainWindow.AppPath_Temp + "\\video.mp4\"";
                         if (video.bg_filename.Length > 0 && video.bg_duration > 0)
                         {
                             //背景音乐
-                            ffmpeg_params_bg = "-y  -i  \"" + video.bg_filename + "\"  -ss 0 -to " + ((voice_duration + 50000000) / 10000000d) + "   -vn   -filter:a \"volume=" + ((double)mainWindow.config.video_volume / 100) + "\"   \"" + mainWindow.AppPath_Temp + "\\bg.mp3\"";
+                            ffmpeg_params_bg = "-y  -i  \"" + video.bg_filename + "\"  -ss 0 -to " + ((voice_duration + 50000000) / 10000000d).ToString(CultureInfo.InvariantCulture) + "   -vn   -filter:a \"volume=" + ((double)mainWindow.config.video_volume / 100).ToString(CultureInfo.InvariantCulture) + "\"   \"" + mainWindow.AppPath_Temp + "\\bg.mp3\"";
                         }
                         else
                         {
                             //背景音乐
-                            ffmpeg_params_bg = "-y  -i  \"" + video.filename + "\"  -ss 0 -to " + ((voice_duration + 50000000) / 10000000d) + "   -vn   -filter:a \"volume=" + ((double)mainWindow.config.video_volume / 100) + "\"   \"" + mainWindow.AppPath_Temp + "\\bg.mp3\"";
+                            ffmpeg_params_bg = "-y  -i  \"" + video.filename + "\"  -ss 0 -to " + ((voice_duration + 50000000) / 10000000d).ToString(CultureInfo.InvariantCulture) + "   -vn   -filter:a \"volume=" + ((double)mainWindow.config.video_volume / 100).ToString(CultureInfo.InvariantCulture) + "\"   \"" + mainWindow.AppPath_Temp + "\\bg.mp3\"";
                         }
 
                         duration_total = voice_duration + 50000000;
@@ -491,7 +492,7 @@ namespace VideoMaker.Pages
                     else if (video.bg_filename.Length > 0 && video.bg_duration > 0 && video.bg_duration > duration_total)
                     {
                         //背景音
-                        ffmpeg_params_bg = "-y  -i  \"" + video.bg_filename + "\"  -ss 0 -to " + ((duration_total) / 10000000d) + "   -vn   -filter:a \"volume=" + ((double)mainWindow.config.video_volume / 100) + "\"   \"" + mainWindow.AppPath_Temp + "\\bg.mp3\"";
+                        ffmpeg_params_bg = "-y  -i  \"" + video.bg_filename + "\"  -ss 0 -to " + ((duration_total) / 10000000d).ToString(CultureInfo.InvariantCulture) + "   -vn   -filter:a \"volume=" + ((double)mainWindow.config.video_volume / 100).ToString(CultureInfo.InvariantCulture) + "\"   \"" + mainWindow.AppPath_Temp + "\\bg.mp3\"";
                     }
 
                     this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Send, (Action)(() =>
@@ -527,7 +528,7 @@ namespace VideoMaker.Pages
                                         " -i \"" + mainWindow.AppPath_Temp + "\\bg.mp3\" " +
                                         " -filter_complex " +
                                          //设置字幕音量，不足时 apad加长到最大声道的时长
-                                         " \"[1:a]volume=" + ((double)mainWindow.config.subtitle_volume / 100) + ",apad[a1]" +
+                                         " \"[1:a]volume=" + ((double)mainWindow.config.subtitle_volume / 100).ToString(CultureInfo.InvariantCulture) + ",apad[a1]" +
                                          ";[2:a]volume=1[a2];[a1][a2]amerge=inputs=2[a]\"" +
                                          //设置新音频
                                          " -map 0:v -map \"[a]\" -c:v copy -c:a libmp3lame -q:a 0 " +
