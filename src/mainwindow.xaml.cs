@@ -650,6 +650,7 @@ namespace VideoMaker
             if (label_Subtitle_Volume != null)
             {
                 label_Subtitle_Volume.Content = ((int)e.NewValue).ToString() + "%";
+                UpdateSubtitlePreview();
             }
         }
 

@@ -542,7 +542,7 @@ namespace VideoMaker.Pages
                                       " -i \"" + mainWindow.AppPath_Temp + "\\voice.mp3\" " +
                                       " -filter_complex " +
                                       //设置字幕音量，不足时 apad加长到最大声道的时长
-                                      " \"[1:a]volume=1[a1];[a1]amix=inputs=1:duration=longest[a]\"" +
+                                      " \"[1:a]volume=" + ((double)mainWindow.config.subtitle_volume / 100).ToString(CultureInfo.InvariantCulture) + "[a1];[a1]amix=inputs=1:duration=longest[a]\"" +
                                       //设置新音频
                                       " -map 0:v -map \"[a]\" -c:v copy -c:a libmp3lame -q:a 0 " +
                                       " \"" + mainWindow.AppPath_Temp + "\\video_voice_bg.mp4\"");
