@@ -567,7 +567,7 @@ namespace VideoMaker
                         player.ScrubbingEnabled = true;
                         // Integer division: 100 / 100 is 1, which is full volume.
                         player.Volume = 100 / 100;
-                        player.Open(new Uri(filename, UriKind.Relative));
+                        player.Open(new Uri(filename, UriKind.Absolute));
                         player.Position = new TimeSpan(0); //拖放音乐时间进度 
                         player.Play();
                     }));
