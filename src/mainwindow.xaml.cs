@@ -633,7 +633,10 @@ namespace VideoMaker
             config.subtitle_background_padding = (int)slider_Subtitle_Background_Padding.Value;
             config.subtitle_background_opacity = (int)slider_Subtitle_Background_Opacity.Value;
             config.subtitle_fontname = comboBox_Subtitle_Fontname.SelectedItem.ToString();
-            config.subtitle_color = comboBox_Subtitle_Color.SelectedValue.ToString();
+            if (comboBox_Subtitle_Color.SelectedValue != null)
+            {
+                config.subtitle_color = comboBox_Subtitle_Color.SelectedValue.ToString();
+            }
         }
 
         private void slider_Video_Volume_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
