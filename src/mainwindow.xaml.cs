@@ -146,13 +146,18 @@ namespace VideoMaker
                 while (true)
                 {
                     // The count is taken once per pass, but the UI thread can remove items
-                    // meanwhile. The bounds check below skips indexes that no longer exist.
+                    // meanwhile. The bounds check below, under the list's lock, skips indexes that
+                    // no longer exist.
                     int count = videolist.Count;
                     for (int i = 0; i < count; i++)
                     {
-                        if (videolist.Count > i)
+                        Video item;
+                        lock (videolist)
                         {
-                            Video item = videolist[i];
+                            item = videolist.Count > i ? videolist[i] : null;
+                        }
+                        if (item != null)
+                        {
                             if (item.duration == 0)
                             {
                                 // The button is only disabled on the change into the loading
@@ -404,7 +409,10 @@ namespace VideoMaker
                     Video video = new Video();
                     video.filename = item;
                     video.subtitle_source = "";
-                    videolist.Add(video);
+                    lock (videolist)
+                    {
+                        videolist.Add(video);
+                    }
                     success++;
                 }
                 listBox_Videos.Items.Refresh();
@@ -425,7 +433,10 @@ namespace VideoMaker
                     {
                         Video video = new Video();
                         video.filename = item;
-                        videolist.Add(video);
+                        lock (videolist)
+                        {
+                            videolist.Add(video);
+                        }
                         success++;
                     }
                 }
@@ -732,7 +743,10 @@ namespace VideoMaker
                             // SelectedItems stays the same until the Refresh below.
                             for (int i = 0; i < listBox_Videos.SelectedItems.Count; i++)
                             {
-                                videolist.Remove(listBox_Videos.SelectedItems[i] as Video);
+                                lock (videolist)
+                                {
+                                    videolist.Remove(listBox_Videos.SelectedItems[i] as Video);
+                                }
                             }
                             listBox_Videos.Items.Refresh();
                         }
@@ -741,7 +755,10 @@ namespace VideoMaker
                 case "ClearAllVideos":
                     if (MessageBox.Show("确定要清空所有视频吗？", "确认清空", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                     {
-                        videolist.Clear();
+                        lock (videolist)
+                        {
+                            videolist.Clear();
+                        }
                         listBox_Videos.Items.Refresh();
                     }
                     break;
