@@ -28,7 +28,7 @@ namespace VideoMaker.Lib
         {
             List<string> segments = new List<string>() {
                   ";",
-                "...",
+                "…",
                 "!","；","。","！","?","？" ,"，"};
             List<string> output = new List<string>();
             string content = "";
