@@ -456,7 +456,7 @@ namespace VideoMaker.Pages
 
 
                     //如果视频有音频，则要去除音频
-                    string ffmpeg_params_àudio_none = "-y -i  \"" + video.filename + "\" -vcodec copy -an \"" + mainWindow.AppPath_Temp + "\\video.mp4\"";
+                    string ffmpeg_params_audio_none = "-y -i  \"" + video.filename + "\" -vcodec copy -an \"" + mainWindow.AppPath_Temp + "\\video.mp4\"";
                     string ffmpeg_params_bg = "-y -i  \"" + video.filename + "\"  -vn  -filter:a \"volume=" + ((double)mainWindow.config.video_volume / 100).ToString(CultureInfo.InvariantCulture) + "\"   \"" + mainWindow.AppPath_Temp + "\\bg.mp3\"";
                     //获取到原始视频背景音乐
                     if (video.bg_filename.Length > 0 && video.bg_duration > 0)
@@ -474,7 +474,7 @@ namespace VideoMaker.Pages
                     if (video.duration - voice_duration > 10000 * 10000)
                     {
                         //视频 
-                        ffmpeg_params_àudio_none = "-y -i  \"" + video.filename + "\"  -ss 0 -to " + ((voice_duration + 50000000) / 10000000d).ToString(CultureInfo.InvariantCulture) + "  -vcodec libx264  -strict -2 -keyint_min 30 -g 30 -sc_threshold 0 -an \"" + mainWindow.AppPath_Temp + "\\video.mp4\"";
+                        ffmpeg_params_audio_none = "-y -i  \"" + video.filename + "\"  -ss 0 -to " + ((voice_duration + 50000000) / 10000000d).ToString(CultureInfo.InvariantCulture) + "  -vcodec libx264  -strict -2 -keyint_min 30 -g 30 -sc_threshold 0 -an \"" + mainWindow.AppPath_Temp + "\\video.mp4\"";
                         if (video.bg_filename.Length > 0 && video.bg_duration > 0)
                         {
                             //背景音乐
@@ -501,7 +501,7 @@ namespace VideoMaker.Pages
                     }));
                     // Both commands must finish before the checks below. video.mp4 and bg.mp3 come
                     // from these runs, or from the copy above.
-                    Ffmpeg.RunCmd(ffmpeg_params_àudio_none);
+                    Ffmpeg.RunCmd(ffmpeg_params_audio_none);
                     Ffmpeg.RunCmd(ffmpeg_params_bg);
 
                     if (!File.Exists(mainWindow.AppPath_Temp + "\\video.mp4"))
