@@ -248,10 +248,10 @@ namespace VideoMaker
         {
             Thread thread = new Thread(() =>
             {
-                Border ltb = null;
+                Border toastBorder = null;
                 this.Dispatcher.Invoke(new Action(() =>
                 {
-                    ltb = new Border()
+                    toastBorder = new Border()
                     {
                         Background = new System.Windows.Media.SolidColorBrush(backgroundcolor),
                         CornerRadius = new CornerRadius(5),
@@ -275,7 +275,7 @@ namespace VideoMaker
                         }
                     }
 
-                    panel_Toast.Children.Add(ltb);
+                    panel_Toast.Children.Add(toastBorder);
                 }));
                 Thread.Sleep(3000);
                 // 50 steps of 0.02 every 20 ms fade the toast to zero over about one second.
@@ -283,13 +283,13 @@ namespace VideoMaker
                 {
                     Dispatcher.Invoke(new Action(() =>
                     {
-                        ltb.Opacity -= 0.02;
+                        toastBorder.Opacity -= 0.02;
                     }));
                     Thread.Sleep(20);
                 }
                 Dispatcher.Invoke(new Action(() =>
                 {
-                    panel_Toast.Children.Remove(ltb);
+                    panel_Toast.Children.Remove(toastBorder);
                 }));
             })
             { IsBackground = true };
@@ -473,11 +473,11 @@ namespace VideoMaker
                 for (int i = 0; i < videolist.Count; i++)
                 {
 
-                    List<string> music = files.Where(item => item.Length >= videolist[i].sutitle_word_count_recommend_min && item.Length <= videolist[i].sutitle_word_count_recommend_max).ToList();
-                    if (music.Count > 0)
+                    List<string> scripts = files.Where(item => item.Length >= videolist[i].sutitle_word_count_recommend_min && item.Length <= videolist[i].sutitle_word_count_recommend_max).ToList();
+                    if (scripts.Count > 0)
                     {
-                        videolist[i].subtitle_source = music[0];
-                        files.Remove(music[0]);
+                        videolist[i].subtitle_source = scripts[0];
+                        files.Remove(scripts[0]);
                         success++;
                     }
                 }
@@ -492,11 +492,11 @@ namespace VideoMaker
                     {
                         break;
                     }
-                    Video file_3 = files_video.OrderBy(item => item.sutitle_word_count_recommend_min).First();
-                    string music = files.OrderBy(item => item.Length).First();
+                    Video video = files_video.OrderBy(item => item.sutitle_word_count_recommend_min).First();
+                    string script = files.OrderBy(item => item.Length).First();
 
-                    file_3.subtitle_source = music;
-                    files.Remove(music);
+                    video.subtitle_source = script;
+                    files.Remove(script);
                     success++;
                 }
                 if (success > 0)
@@ -715,9 +715,9 @@ namespace VideoMaker
         private void textbox_Subtitle_Background_Padding_TextChanged(object sender, TextChangedEventArgs e)
         {
             // Text that does not parse gives 0, which is the slider minimum for padding.
-            int fz = 0;
-            int.TryParse(textbox_Subtitle_Background_Padding.Text, out fz);
-            slider_Subtitle_Background_Padding.Value = fz;
+            int padding = 0;
+            int.TryParse(textbox_Subtitle_Background_Padding.Text, out padding);
+            slider_Subtitle_Background_Padding.Value = padding;
         }
 
         private void comboBox_Subtitle_Fontname_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -832,9 +832,9 @@ namespace VideoMaker
                         // unassigned video whose duration is closest. Example: videos of 30 and
                         // 60, mp3 of 55, so the 60 video gets it. The loop ends when either the
                         // mp3s or the videos without music run out.
-                        Video file_3 = files_video.OrderBy(item => Math.Abs(item.duration - files_bg.First().Value)).First();
+                        Video video = files_video.OrderBy(item => Math.Abs(item.duration - files_bg.First().Value)).First();
 
-                        file_3.bg_filename = files_bg.First().Key;
+                        video.bg_filename = files_bg.First().Key;
                         files_bg.Remove(files_bg.First().Key);
                         success++;
                     }

@@ -135,11 +135,11 @@ namespace VideoMaker.Lib
                 }
                 rtb.Render(dv);
 
-                var te = new PngBitmapEncoder();
-                te.Frames.Add(BitmapFrame.Create(rtb));
+                var png = new PngBitmapEncoder();
+                png.Frames.Add(BitmapFrame.Create(rtb));
                 using (var fs = File.Create(imgfile))
                 {
-                    te.Save(fs);
+                    png.Save(fs);
                     project.subtitles[i].filename_image = imgfile;
                 }
 

@@ -29,22 +29,22 @@ namespace VideoMaker.MyControls
 
             // Gives pixels per tick. For example, a width of 500 with frequency 10 over a range of
             // 100 gives 50.
-            double step2 = size.Width * TickFrequency / (Maximum - Minimum);//这个值决定了每个刻度的距离
+            double tickDistance = size.Width * TickFrequency / (Maximum - Minimum);//这个值决定了每个刻度的距离
             FormattedText formatttedText = null;
 
             for (int i = 0; i < ticks; i++)
             {
                 // Slider values run 0–100 as a percentage of TotalTicks, so a value of 50 gives
                 // half of TotalTicks.
-                TimeSpan ca = new TimeSpan((long)(TotalTicks / 100d * (Minimum + TickFrequency * i)));
-                string s = ca.ToString(@"hh\:mm\:ss");
+                TimeSpan time = new TimeSpan((long)(TotalTicks / 100d * (Minimum + TickFrequency * i)));
+                string s = time.ToString(@"hh\:mm\:ss");
                 this.Ticks.Add(Minimum + TickFrequency * i);//添加主刻度
 
                 formatttedText = new FormattedText(s
                     , CultureInfo.GetCultureInfo("en-us")
                     , FlowDirection.LeftToRight
                     , new Typeface("Verdana"), 12.0, Brushes.Wheat);
-                dc.DrawText(formatttedText, new Point(step2 * i, 32));
+                dc.DrawText(formatttedText, new Point(tickDistance * i, 32));
             }
         }
     }

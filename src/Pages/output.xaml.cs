@@ -360,36 +360,36 @@ namespace VideoMaker.Pages
                             MaxTextHeight = video.height / 2,
                             MaxTextWidth = width
                         };
-                        double padding = text.Height + mainWindow.config.subtitle_background_padding * 2;
+                        double image_height = text.Height + mainWindow.config.subtitle_background_padding * 2;
 
                         // The image is as wide as the video and as tall as the text plus padding
                         // above and below; it is placed at the bottom edge by the overlay's y=H-h.
-                        RenderTargetBitmap rtb = new RenderTargetBitmap(Convert.ToInt32(video.width), Convert.ToInt32(padding), dpi, dpi, PixelFormats.Pbgra32);
+                        RenderTargetBitmap rtb = new RenderTargetBitmap(Convert.ToInt32(video.width), Convert.ToInt32(image_height), dpi, dpi, PixelFormats.Pbgra32);
                         DrawingVisual dv = new DrawingVisual();
                         using (DrawingContext dc = dv.RenderOpen())
                         {
                             //背景颜色
                             SolidColorBrush background = new SolidColorBrush(Colors.Black);
                             background.Opacity = mainWindow.config.subtitle_background_opacity / 100d;
-                            dc.DrawRectangle(background, new Pen(Brushes.Transparent, 0), new Rect(0, 0, video.width, padding));
+                            dc.DrawRectangle(background, new Pen(Brushes.Transparent, 0), new Rect(0, 0, video.width, image_height));
                             //画背景 背景实际宽高
 
                             //画字体
-                            Point textLoction = new Point(width / 2, padding / 2);
-                            Point backgroundLocation = new Point(video.width / 10d / 2d, textLoction.Y - text.Height / 2);
+                            Point textCenter = new Point(width / 2, image_height / 2);
+                            Point textLocation = new Point(video.width / 10d / 2d, textCenter.Y - text.Height / 2);
                             // With a fully transparent background and visible text, a black
                             // outline about 1/15 of the font size keeps the text readable on the
                             // video.
                             if (mainWindow.config.subtitle_background_opacity == 0 && mainWindow.config.subtitle_color.ToLower() != "transparent")
                             {
-                                Geometry geometry = text.BuildGeometry(backgroundLocation);
+                                Geometry geometry = text.BuildGeometry(textLocation);
                                 //描边
                                 dc.DrawGeometry(
                                                Brushes.Black,
                                                new Pen(Brushes.Black, mainWindow.config.subtitle_fontsize / 15d),
                                                geometry);
                             }
-                            dc.DrawText(text, backgroundLocation);
+                            dc.DrawText(text, textLocation);
                         }
                         rtb.Render(dv);
 
@@ -589,13 +589,13 @@ namespace VideoMaker.Pages
                         Console.WriteLine("Error starting");
                         return;
                     }
-                    var stdout = proc.StandardError;//截获进程标准输出（ffmpeg的所有输出信息都通过这个获取）
+                    var stderr = proc.StandardError;//截获进程标准错误输出（ffmpeg的所有输出信息都通过这个获取）
                     StringBuilder errorcontent = new StringBuilder();//创建StringBuilder来记录ffmpeg的输出信息（其实如果需要ffmpeg的日志，在这儿记录就行了）
                     string line;
                     // ffmpeg writes its progress to stderr. Reading it line by line until the
                     // stream ends also keeps the pipe drained, so the process does not block on a
                     // full buffer.
-                    while ((line = stdout.ReadLine()) != null)
+                    while ((line = stderr.ReadLine()) != null)
                     {
                         // 记录全部控制台输出信息
                         errorcontent.AppendLine(line);
