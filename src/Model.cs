@@ -192,12 +192,12 @@ namespace VideoMaker
             /// <summary>
             /// 推荐字数
             /// </summary>
-            private long _sutitle_word_count_recommend_min = 0;
+            private long _subtitle_word_count_recommend_min = 0;
             /// <summary>
             /// The getter is computed from duration alone and is read only, so the backing field
             /// below it never affects the result.
             /// </summary>
-            public long sutitle_word_count_recommend_min
+            public long subtitle_word_count_recommend_min
             {
                 // Lower bound uses the same 2,300,000 units per character as the upper bound,
                 // stretched by 1.5, so it is always about two thirds of the maximum. Example:
@@ -205,8 +205,8 @@ namespace VideoMaker
                 // truncates toward zero, so durations under 3,450,000 give 0.
                 get { return (int)((double)duration / 1.5 / 2300000.0); }
             }
-            private long _sutitle_word_count_recommend_max = 0;
-            public long sutitle_word_count_recommend_max
+            private long _subtitle_word_count_recommend_max = 0;
+            public long subtitle_word_count_recommend_max
             {
                 // Integer division truncates, so duration 69,000,000 gives 30 and anything below
                 // 2,300,000 gives 0. This uses the same per-character constant as the length check

@@ -473,7 +473,7 @@ namespace VideoMaker
                 for (int i = 0; i < videolist.Count; i++)
                 {
 
-                    List<string> scripts = files.Where(item => item.Length >= videolist[i].sutitle_word_count_recommend_min && item.Length <= videolist[i].sutitle_word_count_recommend_max).ToList();
+                    List<string> scripts = files.Where(item => item.Length >= videolist[i].subtitle_word_count_recommend_min && item.Length <= videolist[i].subtitle_word_count_recommend_max).ToList();
                     if (scripts.Count > 0)
                     {
                         videolist[i].subtitle_source = scripts[0];
@@ -492,7 +492,7 @@ namespace VideoMaker
                     {
                         break;
                     }
-                    Video video = files_video.OrderBy(item => item.sutitle_word_count_recommend_min).First();
+                    Video video = files_video.OrderBy(item => item.subtitle_word_count_recommend_min).First();
                     string script = files.OrderBy(item => item.Length).First();
 
                     video.subtitle_source = script;

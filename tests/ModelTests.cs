@@ -14,8 +14,8 @@ namespace VideoMaker.Tests
         public void Recommended_word_count_follows_duration()
         {
             Model.Video video = Video("", 69000000);
-            Assert.Equal(20, video.sutitle_word_count_recommend_min);
-            Assert.Equal(30, video.sutitle_word_count_recommend_max);
+            Assert.Equal(20, video.subtitle_word_count_recommend_min);
+            Assert.Equal(30, video.subtitle_word_count_recommend_max);
         }
 
         [Fact]

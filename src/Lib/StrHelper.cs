@@ -7,13 +7,13 @@ namespace VideoMaker.Lib
     {
         public static bool HasChinese(string str)
         {
-            char[] charactorArray = str.ToCharArray();
+            char[] characterArray = str.ToCharArray();
 
-            for (int i = 0; i < charactorArray.Length; i++)
+            for (int i = 0; i < characterArray.Length; i++)
             {
                 // Only the CJK Unified Ideographs range 0x4E00..0x9FBB counts; Chinese punctuation
                 // alone does not.
-                if (charactorArray[i] >= 0x4e00 && charactorArray[i] <= 0x9fbb)
+                if (characterArray[i] >= 0x4e00 && characterArray[i] <= 0x9fbb)
                 {
                     return true;
                 }

@@ -30,7 +30,7 @@ namespace VideoMaker.MyControls
             // Gives pixels per tick. For example, a width of 500 with frequency 10 over a range of
             // 100 gives 50.
             double tickDistance = size.Width * TickFrequency / (Maximum - Minimum);//这个值决定了每个刻度的距离
-            FormattedText formatttedText = null;
+            FormattedText formattedText = null;
 
             for (int i = 0; i < ticks; i++)
             {
@@ -40,11 +40,11 @@ namespace VideoMaker.MyControls
                 string s = time.ToString(@"hh\:mm\:ss");
                 this.Ticks.Add(Minimum + TickFrequency * i);//添加主刻度
 
-                formatttedText = new FormattedText(s
+                formattedText = new FormattedText(s
                     , CultureInfo.GetCultureInfo("en-us")
                     , FlowDirection.LeftToRight
                     , new Typeface("Verdana"), 12.0, Brushes.Wheat);
-                dc.DrawText(formatttedText, new Point(tickDistance * i, 32));
+                dc.DrawText(formattedText, new Point(tickDistance * i, 32));
             }
         }
     }

@@ -85,7 +85,7 @@ namespace VideoMaker.Pages
 
         private void UserControl_Loaded(object sender, System.Windows.RoutedEventArgs e)
         {
-            label_Tip.Text = "提示：根据当前视频长度建议保持文案在" + video.sutitle_word_count_recommend_min + "到" + video.sutitle_word_count_recommend_max + "字";
+            label_Tip.Text = "提示：根据当前视频长度建议保持文案在" + video.subtitle_word_count_recommend_min + "到" + video.subtitle_word_count_recommend_max + "字";
             textBox_Subtitle.Text = video.subtitle_source;
         }
 
