@@ -203,7 +203,7 @@ namespace VideoMaker
                 // stretched by 1.5, so it is always about two thirds of the maximum. Example:
                 // duration 69,000,000 gives 69,000,000 / 1.5 / 2,300,000 = 20. The int cast
                 // truncates toward zero, so durations under 3,450,000 give 0.
-                get { return (int)((double)duration / 1.5 / 2300000.0); }
+                get { return (int)(duration / 1.5 / 2300000.0); }
             }
             private long _subtitle_word_count_recommend_max = 0;
             public long subtitle_word_count_recommend_max
@@ -232,13 +232,13 @@ namespace VideoMaker
                     // duration units per character divided by 1.3, exceeds the clip duration.
                     // Example: 100 characters give 100 × 2,300,000 / 1.3 ≈ 176,923,077, so a clip
                     // shorter than that gets this advice.
-                    if ((double)subtitle_source.Length * 2300000L / 1.3 > (double)duration)
+                    if ((double)subtitle_source.Length * 2300000L / 1.3 > duration)
                         return "建议缩短文案";
                     // Flags the script as too short when character time plus 5,000,000 units for
                     // each piece returned by Lib.StrHelper.Split is still under two thirds of the
                     // duration. Example: 50 characters in 3 pieces give 115,000,000 + 15,000,000 =
                     // 130,000,000, so any duration above 195,000,000 gets this advice.
-                    if ((double)subtitle_source.Length * 2300000L + Lib.StrHelper.Split(subtitle_source).Count * 5000000L < (double)duration / 1.5)
+                    if ((double)subtitle_source.Length * 2300000L + Lib.StrHelper.Split(subtitle_source).Count * 5000000L < duration / 1.5)
                         return "建议增长文案";
                     return "";
                 }

@@ -108,7 +108,7 @@ namespace VideoMaker.Lib
 
                 StackPanel stackPanel = new StackPanel();
                 stackPanel.Background = new SolidColorBrush(Colors.White);
-                stackPanel.Width = (double)project.sourcevideo_width;
+                stackPanel.Width = project.sourcevideo_width;
                 stackPanel.Height = project.subtitle_background_height;
 
                 // The panel is never laid out, so these bounds are empty; the bitmap size comes

@@ -25,11 +25,11 @@ namespace VideoMaker.Lib
             }
             else if (color.R + step < 0)
             {
-                color.R = (byte)0;
+                color.R = 0;
             }
             else
             {
-                color.R = (byte)255;
+                color.R = 255;
             }
 
             if (color.G + step >= 0 && color.G + step <= 255)
@@ -38,11 +38,11 @@ namespace VideoMaker.Lib
             }
             else if (color.G + step < 0)
             {
-                color.G = (byte)0;
+                color.G = 0;
             }
             else
             {
-                color.G = (byte)255;
+                color.G = 255;
             }
 
             if (color.B + step >= 0 && color.B + step <= 255)
@@ -51,11 +51,11 @@ namespace VideoMaker.Lib
             }
             else if (color.B + step < 0)
             {
-                color.B = (byte)0;
+                color.B = 0;
             }
             else
             {
-                color.B = (byte)255;
+                color.B = 255;
             }
 
             return new SolidColorBrush(color);

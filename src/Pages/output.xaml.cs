@@ -177,7 +177,7 @@ namespace VideoMaker.Pages
                         // Total progress counts the current video as done, e.g. video 1 of 4 shows
                         // 25% as soon as it starts.
                         progressBar_Total.Value = ((double)video_i + 1) / mainWindow.videolist.Count * 100;
-                        label_Process_Total.Text = "正在处理第" + ((double)video_i + 1).ToString() + "/" + mainWindow.videolist.Count + "个视频";
+                        label_Process_Total.Text = "正在处理第" + (video_i + 1).ToString() + "/" + mainWindow.videolist.Count + "个视频";
                     }));
                     #endregion
 
@@ -221,7 +221,7 @@ namespace VideoMaker.Pages
                         #region 更新当前处理视频配音进度
                         this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Send, (Action)(() =>
                         {
-                            label_Process.Text = "合成配音 " + ((double)subtitle_index + 1).ToString() + "/" + subtitles.Count;
+                            label_Process.Text = "合成配音 " + (subtitle_index + 1).ToString() + "/" + subtitles.Count;
                         }));
                         #endregion
 
@@ -277,7 +277,7 @@ namespace VideoMaker.Pages
                             #region 更新当前处理视频调整语速进度
                             this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Send, (Action)(() =>
                             {
-                                label_Process.Text = "缩放音频 " + ((double)subtitle_index + 1).ToString() + "/" + video.subtitles.Count;
+                                label_Process.Text = "缩放音频 " + (subtitle_index + 1).ToString() + "/" + video.subtitles.Count;
                             }));
                             #endregion
                             string from_filename = video.subtitles[subtitle_index].filename;
@@ -364,7 +364,7 @@ namespace VideoMaker.Pages
 
                         // The image is as wide as the video and as tall as the text plus padding
                         // above and below; it is placed at the bottom edge by the overlay's y=H-h.
-                        RenderTargetBitmap rtb = new RenderTargetBitmap(Convert.ToInt32(video.width), Convert.ToInt32(image_height), dpi, dpi, PixelFormats.Pbgra32);
+                        RenderTargetBitmap rtb = new RenderTargetBitmap(video.width, Convert.ToInt32(image_height), dpi, dpi, PixelFormats.Pbgra32);
                         DrawingVisual dv = new DrawingVisual();
                         using (DrawingContext dc = dv.RenderOpen())
                         {
@@ -666,9 +666,9 @@ namespace VideoMaker.Pages
                                     {
                                         speed_total += duration_speed_list_result[i];
                                     }
-                                    speed_p = (double)speed_total / duration_speed_list_result.Count;
+                                    speed_p = speed_total / duration_speed_list_result.Count;
                                     //预估需要时长
-                                    duration_need = (long)((duration_total - duration_current) / (((double)speed_total / duration_speed_list_result.Count)));
+                                    duration_need = (long)((duration_total - duration_current) / (speed_total / duration_speed_list_result.Count));
                                 }
 
                                 this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Send, (Action)(() =>
@@ -734,7 +734,7 @@ namespace VideoMaker.Pages
                 output[n - 2] = (4 * input[n - 1] + 3 * input[n - 2] + 2 * input[n - 3] + input[n - 4]) / 10;
                 output[n - 1] = (3 * input[n - 1] + 2 * input[n - 2] + input[n - 3] - input[n - 5]) / 5;
             }
-            return output.Select(d => d).ToList();
+            return output.ToList();
 
         }
 
