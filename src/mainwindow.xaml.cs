@@ -335,12 +335,10 @@ namespace VideoMaker
                 var v_x = e.NewSize.Width - SystemParameters.WorkArea.Width;
                 var left = v_x / 2 + SystemParameters.WorkArea.Left;
 
-                var v_r = e.NewSize.Width - SystemParameters.WorkArea.Width;
-                var right = v_r / 2 + SystemParameters.PrimaryScreenWidth - SystemParameters.WorkArea.Right;
+                var right = v_x / 2 + SystemParameters.PrimaryScreenWidth - SystemParameters.WorkArea.Right;
 
 
-                var v_b = e.NewSize.Height - SystemParameters.PrimaryScreenHeight;
-                var bottom = v_b / 2 + SystemParameters.PrimaryScreenHeight - SystemParameters.WorkArea.Bottom;
+                var bottom = v_y / 2 + SystemParameters.PrimaryScreenHeight - SystemParameters.WorkArea.Bottom;
 
 
                 grid_main.Margin = new Thickness(left - 1, top - 1, right - 1, bottom - 1);

@@ -56,7 +56,6 @@ namespace VideoMaker.Lib
             // log text is all that is used here.
             var txt = RunCmd($"-i \"{filename}\"");
             TimeSpan ts;
-            ts = new TimeSpan();
 
             // The duration sits between "Duration:" and the next comma, e.g. " 00:01:02.50" parses
             // to 62.5 seconds of ticks; -1 means it could not be read.
@@ -101,8 +100,6 @@ namespace VideoMaker.Lib
 
             for (int i = 0; i < project.subtitles.Count; i++)
             {
-                var tsItem = project.subtitles[i];
-
                 //生成字幕图片
                 var imgfile = project.path_resources + "\\" + project.subtitles[i].id + ".png";
 
@@ -110,10 +107,6 @@ namespace VideoMaker.Lib
                 stackPanel.Background = new SolidColorBrush(Colors.White);
                 stackPanel.Width = project.sourcevideo_width;
                 stackPanel.Height = project.subtitle_background_height;
-
-                // The panel is never laid out, so these bounds are empty; the bitmap size comes
-                // from Width and Height instead.
-                Rect rect = VisualTreeHelper.GetDescendantBounds(stackPanel);
 
                 int dpi = 96;
                 RenderTargetBitmap rtb = new RenderTargetBitmap(Convert.ToInt32(stackPanel.Width), Convert.ToInt32(stackPanel.Height), dpi, dpi, PixelFormats.Pbgra32);

@@ -575,16 +575,14 @@ namespace VideoMaker.Pages
                     {
                         return;
                     }
-                    string ffmpegpath = Ffmpeg.ffmpegpath;
                     // This proc field is reused for every video and closed after each one, so the
                     // close button and the stop button can kill whatever export is running.
-                    proc.StartInfo.FileName = ffmpegpath;//设置进程的执行文件，这儿是ffmpeg，是以ffmpeg为例
+                    proc.StartInfo.FileName = Ffmpeg.ffmpegpath;//设置进程的执行文件，这儿是ffmpeg，是以ffmpeg为例
                     proc.StartInfo.Arguments = ffmpeg_params_export;//设置进程运行参数
                     proc.StartInfo.RedirectStandardError = true;//重定向标准错误输出
                     proc.StartInfo.UseShellExecute = false;//不使用系统外壳程序启动进程
                     proc.StartInfo.CreateNoWindow = true;//不显示窗口
-                    bool ret = proc.Start();//启动进程
-                    if (!ret)
+                    if (!proc.Start())//启动进程
                     {
                         Console.WriteLine("Error starting");
                         return;
