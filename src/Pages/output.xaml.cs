@@ -305,7 +305,7 @@ namespace VideoMaker.Pages
                     else
                     {
                         //平均时长
-                        subtitle_separate_duration = subtitle_separate_duration_avg / ((video.subtitles.Count) + 1) / 10000;
+                        subtitle_separate_duration = subtitle_separate_duration_avg / ((video.subtitles.Count) + 1) / TimeSpan.TicksPerMillisecond;
                     }
                     //验证计算结果
                     if (subtitle_separate_duration < 0)
@@ -335,8 +335,8 @@ namespace VideoMaker.Pages
                         // gap would run past the video's end, so effective_subtitle counts only
                         // the lines placed; every later line gets no image, no audio input and no
                         // overlay. Offsets here are in milliseconds while durations are in ticks,
-                        // hence the factor of 10000.
-                        if (subtitle_duration * 10000 + video.subtitles[subtitle_index].duration + subtitle_separate_duration * 10000 > video.duration)
+                        // hence the factor of TimeSpan.TicksPerMillisecond.
+                        if (subtitle_duration * TimeSpan.TicksPerMillisecond + video.subtitles[subtitle_index].duration + subtitle_separate_duration * TimeSpan.TicksPerMillisecond > video.duration)
                         {
                             //总时长超出视频时长，不再加入字幕
                             break;
@@ -409,7 +409,7 @@ namespace VideoMaker.Pages
                         //图片输入
                         ffmpeg_params_inputs += " -i \"" + video.subtitles[subtitle_index].filename_image + "\" ";
                         //叠加字幕图片，按时间段显示
-                        filter_subtitle_filters += "[" + (subtitle_index == 0 ? "0" : "v" + subtitle_index) + "][" + (subtitle_index + 1) + "]overlay=x=0:y=H-h:enable='between(t," + (subtitle_duration / 1000d).ToString(CultureInfo.InvariantCulture) + "," + ((subtitle_duration + video.subtitles[subtitle_index].duration / 10000) / 1000d).ToString(CultureInfo.InvariantCulture)
+                        filter_subtitle_filters += "[" + (subtitle_index == 0 ? "0" : "v" + subtitle_index) + "][" + (subtitle_index + 1) + "]overlay=x=0:y=H-h:enable='between(t," + (subtitle_duration / 1000d).ToString(CultureInfo.InvariantCulture) + "," + ((subtitle_duration + video.subtitles[subtitle_index].duration / TimeSpan.TicksPerMillisecond) / 1000d).ToString(CultureInfo.InvariantCulture)
                             + ")'[v" + (subtitle_index + 1) + "];";
 
                         //音频位置
@@ -418,7 +418,7 @@ namespace VideoMaker.Pages
                         effective_subtitle++;
                         // Moves the offset past this line's voice, converted to milliseconds, plus
                         // one gap, so the next image and voice start together.
-                        subtitle_duration += (video.subtitles[subtitle_index].duration / 10000) + subtitle_separate_duration;
+                        subtitle_duration += (video.subtitles[subtitle_index].duration / TimeSpan.TicksPerMillisecond) + subtitle_separate_duration;
                     }
 
                     //去掉最后一个分号
@@ -471,19 +471,19 @@ namespace VideoMaker.Pages
                     // the voice.
                     long voice_duration = Ffmpeg.GetLength(mainWindow.AppPath_Temp + "\\voice.mp3");
                     //视频时长比音频时长多10秒，则截断视频，使合并后视频和音频一样长
-                    if (video.duration - voice_duration > 10000 * 10000)
+                    if (video.duration - voice_duration > 10 * TimeSpan.TicksPerSecond)
                     {
                         //视频 
-                        ffmpeg_params_audio_none = "-y -i  \"" + video.filename + "\"  -ss 0 -to " + ((voice_duration + 50000000) / 10000000d).ToString(CultureInfo.InvariantCulture) + "  -vcodec libx264  -strict -2 -keyint_min 30 -g 30 -sc_threshold 0 -an \"" + mainWindow.AppPath_Temp + "\\video.mp4\"";
+                        ffmpeg_params_audio_none = "-y -i  \"" + video.filename + "\"  -ss 0 -to " + ((voice_duration + 50000000) / (double)TimeSpan.TicksPerSecond).ToString(CultureInfo.InvariantCulture) + "  -vcodec libx264  -strict -2 -keyint_min 30 -g 30 -sc_threshold 0 -an \"" + mainWindow.AppPath_Temp + "\\video.mp4\"";
                         if (video.bg_filename.Length > 0 && video.bg_duration > 0)
                         {
                             //背景音乐
-                            ffmpeg_params_bg = "-y  -i  \"" + video.bg_filename + "\"  -ss 0 -to " + ((voice_duration + 50000000) / 10000000d).ToString(CultureInfo.InvariantCulture) + "   -vn   -filter:a \"volume=" + ((double)mainWindow.config.video_volume / 100).ToString(CultureInfo.InvariantCulture) + "\"   \"" + mainWindow.AppPath_Temp + "\\bg.mp3\"";
+                            ffmpeg_params_bg = "-y  -i  \"" + video.bg_filename + "\"  -ss 0 -to " + ((voice_duration + 50000000) / (double)TimeSpan.TicksPerSecond).ToString(CultureInfo.InvariantCulture) + "   -vn   -filter:a \"volume=" + ((double)mainWindow.config.video_volume / 100).ToString(CultureInfo.InvariantCulture) + "\"   \"" + mainWindow.AppPath_Temp + "\\bg.mp3\"";
                         }
                         else
                         {
                             //背景音乐
-                            ffmpeg_params_bg = "-y  -i  \"" + video.filename + "\"  -ss 0 -to " + ((voice_duration + 50000000) / 10000000d).ToString(CultureInfo.InvariantCulture) + "   -vn   -filter:a \"volume=" + ((double)mainWindow.config.video_volume / 100).ToString(CultureInfo.InvariantCulture) + "\"   \"" + mainWindow.AppPath_Temp + "\\bg.mp3\"";
+                            ffmpeg_params_bg = "-y  -i  \"" + video.filename + "\"  -ss 0 -to " + ((voice_duration + 50000000) / (double)TimeSpan.TicksPerSecond).ToString(CultureInfo.InvariantCulture) + "   -vn   -filter:a \"volume=" + ((double)mainWindow.config.video_volume / 100).ToString(CultureInfo.InvariantCulture) + "\"   \"" + mainWindow.AppPath_Temp + "\\bg.mp3\"";
                         }
 
                         duration_total = voice_duration + 50000000;
@@ -492,7 +492,7 @@ namespace VideoMaker.Pages
                     else if (video.bg_filename.Length > 0 && video.bg_duration > 0 && video.bg_duration > duration_total)
                     {
                         //背景音
-                        ffmpeg_params_bg = "-y  -i  \"" + video.bg_filename + "\"  -ss 0 -to " + ((duration_total) / 10000000d).ToString(CultureInfo.InvariantCulture) + "   -vn   -filter:a \"volume=" + ((double)mainWindow.config.video_volume / 100).ToString(CultureInfo.InvariantCulture) + "\"   \"" + mainWindow.AppPath_Temp + "\\bg.mp3\"";
+                        ffmpeg_params_bg = "-y  -i  \"" + video.bg_filename + "\"  -ss 0 -to " + ((duration_total) / (double)TimeSpan.TicksPerSecond).ToString(CultureInfo.InvariantCulture) + "   -vn   -filter:a \"volume=" + ((double)mainWindow.config.video_volume / 100).ToString(CultureInfo.InvariantCulture) + "\"   \"" + mainWindow.AppPath_Temp + "\\bg.mp3\"";
                     }
 
                     this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Send, (Action)(() =>
